@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
+using static CalraRix.Plugin;
 
 namespace CalraRix
 {

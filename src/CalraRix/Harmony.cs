@@ -185,7 +185,7 @@ internal static class BeaconWindow
             GUILayout.BeginHorizontal();
             // Rows with nothing to mark get a plain label instead of a checkbox.
             bool now = r.ToMark > 0 ? GameSkin.Toggle(include, r.Name, GUILayout.Width(220)) : Label(r.Name, 220f);
-            if (now != include) Plugin.SetSkipped(r.Ore, !now);
+            if (r.ToMark > 0 && now != include) Plugin.SetSkipped(r.Ore, !now);
             GUILayout.Label(Counts(r), right, GUILayout.ExpandWidth(true));
             GUILayout.EndHorizontal();
         }

@@ -42,9 +42,27 @@ namespace CalraRix
         private Harmony harmony;
         private static bool noteShown;
 
+        private void Awake()
+        {
+            Log = Logger;
+            openKey = Config.Bind("Keys", "Open", new KeyboardShortcut(KeyCode.F8), "Opens and closes the beacon window.");
+            removeKey = Config.Bind("Keys", "Remove", new KeyboardShortcut(KeyCode.F8, KeyCode.LeftShift),
+                "Removes this mod's beacons and their substations on the local planet.");
+            uiScale = Config.Bind("UI", "Scale", 1f, "Size of the beacon window, 0.5 to 3.");
+            skippedOres = Config.Bind("Ores", "Skipped", "", "Item ids of the ores that get no beacon, as a comma list.");
+            // A piece that is not a number is passed over.
+            foreach (string s in skippedOres.Value.Split(',')) if (int.TryParse(s, out int ore)) skipped.Add(ore);
+            OnUiScaleChanged(null, null);
+            uiScale.SettingChanged += OnUiScaleChanged;
+            // PatchAll only picks classes with a class-level [HarmonyPatch]; EscapeClose has method-level ones.
+            harmony = new Harmony(Guid);
+            harmony.CreateClassProcessor(typeof(EscapeClose)).Patch();
+            L.zhNote = ZhNote;
+        }
+
         private void OnDestroy()
         {
-            harmony?.UnpatchSelf();
+            harmony?.UnpatchAll(harmony.Id);
         }
 
         internal static bool IsSkipped(int ore) { return skipped.Contains(ore); }
