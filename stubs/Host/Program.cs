@@ -61,15 +61,13 @@ public static class Host
         Call("Update");
         Call("OnGUI");
         GUI.Click = null;
-        Input.SetKeys(keys); // released, so a key in the next frame is a new press
-
+        Input.SetKeys(new KeyCode[0]); // released, so a key in the next frame is a new press
     }
 
     public static void Do(string line)
     {
         string[] a = line.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         if (a.Length == 0) return;
-        string rest = string.Join(" ", a.Skip(1));
         try
         {
             switch (a[0])
@@ -79,7 +77,7 @@ public static class Host
                 case "building": Factory.AddEntity(int.Parse(a[1]), V(a, 2)); break;
                 case "item": GameMain.mainPlayer.package.AddItem(int.Parse(a[1]), int.Parse(a[2])); break;
                 case "key": keys.AddRange(a.Skip(1).Select(Enum.Parse<KeyCode>)); break;
-                case "click": GUI.Click = rest; break;
+                case "click": GUI.Click = string.Join(" ", a.Skip(1)); break;
                 case "mouse": Input.mousePosition = new Vector3(F(a[1]), F(a[2]), 0); break;
                 case "escape": keys.Add(KeyCode.Escape); break;
                 case "frame":
