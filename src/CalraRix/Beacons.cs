@@ -9,7 +9,6 @@
  */
 using System;
 using System.Collections.Generic;
-using HarmonyLib;
 using UnityEngine;
 using static CalraRix.Plugin;
 

@@ -6,12 +6,9 @@
  * it when the planet changes and re-surveys every two seconds otherwise. Place and Remove actions
  * run through Plugin.Run and trigger an immediate Refresh so the counts update.
  */
-using System;
 using System.Collections.Generic;
-using System.Reflection.Emit;
 using Common;
 using UnityEngine;
-using BepInEx;
 using HarmonyLib;
 
 namespace CalraRix;
