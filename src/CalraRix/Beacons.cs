@@ -525,7 +525,7 @@ namespace CalraRix
             ghost.parameters[47] = detail.Length;
             // The content begins with an empty line and then the tag, which is the layout IsOurs
             // checks. The escaped title and detail follow.
-            ghost.content = "\nCalraRix\n" + BuildingParameters.ContentEscape(title) + "\n" + BuildingParameters.ContentEscape(detail);
+            ghost.content = "\n" + Tag + "\n" + BuildingParameters.ContentEscape(title) + "\n" + BuildingParameters.ContentEscape(detail);
             ghost.itemRequired = 1; // ghost: still waits for its item
             f.AddPrebuildDataWithComponents(ghost);
         }

@@ -108,8 +108,8 @@ internal static class BeaconWindow
     {
         planetId = f.planetId;
         rows = Beacons.Survey(f, out ourBeacons);
-        beaconsInPack = GameMain.mainPlayer?.package?.GetItemCount(2401) ?? 0;
-        substationsInPack = GameMain.mainPlayer?.package?.GetItemCount(2212) ?? 0;
+        beaconsInPack = GameMain.mainPlayer?.package?.GetItemCount(Plugin.BeaconItem) ?? 0;
+        substationsInPack = GameMain.mainPlayer?.package?.GetItemCount(Plugin.SubstationItem) ?? 0;
         nextRefresh = Time.unscaledTime + 2f;
     }
 
