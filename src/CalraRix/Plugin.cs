@@ -36,7 +36,8 @@ namespace CalraRix
         /// <summary>
         /// UiScale holds the config value clamped to 0.5–3, so 5 becomes 3 and 0.2 becomes 0.5.
         /// </summary>
-        internal static float UiScale = 1f; private void OnUiScaleChanged(object sender, System.EventArgs args){UiScale=Mathf.Clamp(uiScale.Value,0.5f,3f);}
+        internal static float UiScale = 1f;
+        private void OnUiScaleChanged(object sender, EventArgs args) { UiScale = Mathf.Clamp(uiScale.Value, 0.5f, 3f); }
         private static ConfigEntry<string> skippedOres;
         private static readonly HashSet<int> skipped = new HashSet<int>();
         private Harmony harmony;
