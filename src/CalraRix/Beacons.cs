@@ -138,8 +138,8 @@ namespace CalraRix
         public static string Place(PlanetFactory f, Player player, Func<int, bool> wanted)
         {
             PlanetData planet = f.planet;
-            PrefabDesc warpDesc = LDB.items.Select(BeaconItem)?.prefabDesc;
-            if (warpDesc == null) return L.T("CalraRix: Holo Beacon not found.", "CalraRix：找不到全息信标。");
+            PrefabDesc beaconDesc = LDB.items.Select(BeaconItem)?.prefabDesc;
+            if (beaconDesc == null) return L.T("CalraRix: Holo Beacon not found.", "CalraRix：找不到全息信标。");
             // Paired with substations only when the substation is a power node.
             PrefabDesc stationDesc = LDB.items.Select(SubstationItem)?.prefabDesc;
             if (stationDesc != null && !stationDesc.isPowerNode) stationDesc = null;
@@ -151,7 +151,7 @@ namespace CalraRix
             // These counts only shape the report. A ghost is placed whether or not the inventory
             // holds its item, and nothing is taken from the inventory here. Example: with 2
             // beacons in the package and 5 ghosts placed, 3 are reported as waiting.
-            int warpsLeft = player.package.GetItemCount(BeaconItem);
+            int beaconsLeft = player.package.GetItemCount(BeaconItem);
             int stationsLeft = player.package.GetItemCount(SubstationItem);
 
             foreach (var p in Patches(f))
@@ -166,7 +166,7 @@ namespace CalraRix
                 // already-marked ones, so neighbouring patches share one beacon.
                 if (near) { marks++; continue; }
                 Vector3 spot;
-                if (!FindSpot(f, warpDesc, p.Center, p.Reach, out spot)) { noSpot++; continue; }
+                if (!FindSpot(f, beaconDesc, p.Center, p.Reach, out spot)) { noSpot++; continue; }
 
                 string name = LDB.items.Select(p.Ore)?.name ?? p.Type.ToString();
                 // unprotected is zero only when no node is buried; otherwise it is negative. In
@@ -180,8 +180,8 @@ namespace CalraRix
                 else
                     detail = L.T(p.Open.Count + " nodes open, " + (p.Nodes.Count - p.Open.Count) + " buried",
                         "" + p.Open.Count + " 个矿点未掩埋，" + (p.Nodes.Count - p.Open.Count) + " 个被掩埋");
-                AddGhost(f, warpDesc, spot, p.Ore, title, detail);
-                if (warpsLeft > 0) { warpsLeft--; funded++; }
+                AddGhost(f, beaconDesc, spot, p.Ore, title, detail);
+                if (beaconsLeft > 0) { beaconsLeft--; funded++; }
                 placed.Add(spot);
                 marked++;
 
@@ -233,7 +233,7 @@ namespace CalraRix
             // beacons, so the beacons must still be there.
             var ours = OurBeaconPositions(f);
             int stations = RemoveSubstations(f, player, ours);
-            int built = 0, ghosts = 0;
+            int ghosts = 0, dismantled = 0;
             for (int i = 1; i < f.prebuildCursor; i++)
             {
                 ref PrebuildData p = ref f.prebuildPool[i];
@@ -241,10 +241,10 @@ namespace CalraRix
                 // itemRequired 0 already holds its item, so one beacon is handed back; one still
                 // waiting for its item is removed without a refund.
                 if (p.id != i || p.protoId != BeaconItem || !IsOurs(p.content)) continue;
-                bool built_ = p.itemRequired == 0;
+                bool built = p.itemRequired == 0;
                 f.RemovePrebuildWithComponents(i);
-                if (built_) player.TryAddItemToPackage(BeaconItem, 1, 0, true);
-                built++;
+                if (built) player.TryAddItemToPackage(BeaconItem, 1, 0, true);
+                ghosts++;
             }
             var markers = f.digitalSystem.markers;
             var stale = new List<int>();
@@ -265,14 +265,14 @@ namespace CalraRix
                 // positive id is added to the package.
                 f.DismantleFinally(player, e, ref item);
                 if (item > 0) player.TryAddItemToPackage(item, 1, 0, true);
-                ghosts++;
+                dismantled++;
             }
             // Prebuild and entity beacons are reported together as a single beacon count.
-            if (built + ghosts == 0 && stations == 0)
+            if (ghosts + dismantled == 0 && stations == 0)
                 return L.T("CalraRix: none of this mod's beacons on " + f.planet.displayName + ".",
                     "CalraRix：" + f.planet.displayName + " 上没有本模组的信标。");
-            return L.T("CalraRix: removed " + (built + ghosts) + " beacons and " + stations + " substations on " + f.planet.displayName + ".",
-                "CalraRix：已移除 " + f.planet.displayName + " 上的 " + (built + ghosts) + " 个信标和 " + stations + " 座配电站。");
+            return L.T("CalraRix: removed " + (ghosts + dismantled) + " beacons and " + stations + " substations on " + f.planet.displayName + ".",
+                "CalraRix：已移除 " + f.planet.displayName + " 上的 " + (ghosts + dismantled) + " 个信标和 " + stations + " 座配电站。");
         }
 
         // A substation is ours when it stands on one of the spots tried
