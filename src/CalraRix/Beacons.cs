@@ -176,10 +176,10 @@ namespace CalraRix
                 string title = L.T("Unmined: " + name, "未开采：" + name);
                 string detail;
                 if (unprotected == 0)
-                    detail = L.T(p.Open.Count + " nodes", "" + p.Open.Count + " 个矿点");
+                    detail = L.T(p.Open.Count + " nodes", p.Open.Count + " 个矿点");
                 else
                     detail = L.T(p.Open.Count + " nodes open, " + (p.Nodes.Count - p.Open.Count) + " buried",
-                        "" + p.Open.Count + " 个矿点未掩埋，" + (p.Nodes.Count - p.Open.Count) + " 个被掩埋");
+                        p.Open.Count + " 个矿点未掩埋，" + (p.Nodes.Count - p.Open.Count) + " 个被掩埋");
                 AddGhost(f, beaconDesc, spot, p.Ore, title, detail);
                 if (beaconsLeft > 0) { beaconsLeft--; funded++; }
                 placed.Add(spot);
