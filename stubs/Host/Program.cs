@@ -79,7 +79,6 @@ public static class Host
                 case "key": keys.AddRange(a.Skip(1).Select(Enum.Parse<KeyCode>)); break;
                 case "click": GUI.Click = string.Join(" ", a.Skip(1)); break;
                 case "mouse": Input.mousePosition = new Vector3(F(a[1]), F(a[2]), 0); break;
-                case "escape": keys.Add(KeyCode.Escape); break;
                 case "frame":
                     for (int i = a.Length > 1 ? int.Parse(a[1]) : 1; i > 0; i--) Frame();
                     GUI.Lines.ForEach(Console.WriteLine);

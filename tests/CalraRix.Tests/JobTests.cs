@@ -95,9 +95,9 @@ namespace CalraRix.Tests
         [Fact]
         public void EscapeClosesTheWindowUnlessTheGameIsPaused()
         {
-            Run("key F8", "frame", "pause on", "escape", "frame");
+            Run("key F8", "frame", "pause on", "key Escape", "frame");
             Assert.True(BeaconWindow.Open);
-            Run("pause off", "escape", "frame");
+            Run("pause off", "key Escape", "frame");
             Assert.False(BeaconWindow.Open);
             Assert.False(VFInput.escape);
         }
